@@ -37,9 +37,10 @@ public sealed class SmbiosData
 		for (var at = 8; at + 4 <= end && raw[at] != 127;)
 		{
 			// The string set after the formatted area ends at the first double NUL
-			var next = at + raw[at + 1];
+			var start = at + raw[at + 1];
+			var next = start;
 			while (raw[next] != 0 || raw[next + 1] != 0) next++;
-			var strings = Encoding.UTF8.GetString(raw, at + raw[at + 1], next - at - raw[at + 1]).Split('\0');
+			var strings = Encoding.UTF8.GetString(raw, start, next - start).Split('\0');
 			// With several structures of a type (processors), the first counts
 			if (seen.Add(raw[at]))
 				data.Fill(raw, at, strings);
